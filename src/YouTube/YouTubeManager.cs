@@ -15,24 +15,6 @@ using YouTube.Library;
 
 namespace YouTube
 {
-	internal interface IYouTubeManager
-	{
-		void CancelAuthentication();
-
-		Task<bool> AuthenticateAndSetCredentialsAsync();
-
-		List<KeyValuePair<string, string>> GetCategories();
-
-		string GetUserName();
-
-		OutputResultInfo Upload(VideoMetadata videoMetadata, IOutputListener listener, CancellationToken cancelToken);
-
-		void ClearCredentials();
-	}
-}
-
-namespace YouTube
-{
 	/// <summary>
 	/// Wraps a YouTubeLib that is rebuilt on every sign-in, credential or upload call and set to
 	/// null after any upload outcome except cancellation. While it is null, the name, category and
@@ -48,10 +30,21 @@ namespace YouTube
 
 		public bool ScopeMissing { get; private set; }
 
+		private static YouTubeManager _instance;
+
 		public YouTubeManager(OAuthCredentials OAuthCredentials, string productName)
 		{
 			_OAuthCredentials = OAuthCredentials;
 			_productName = productName;
+			_instance = this;
+		}
+
+		/// <summary>
+		/// The most recently constructed manager, which is the one the plugin's output made.
+		/// </summary>
+		public static YouTubeManager Instance()
+		{
+			return _instance;
 		}
 
 		public void Dispose()

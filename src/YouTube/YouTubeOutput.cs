@@ -63,9 +63,9 @@ namespace YouTube
             try
             {
                 var dialog = new YouTubeDialog(_youtubeManager, Context, suggestedFileName, Context.UseExportTerminology);
-                // True only when the user confirms with OK; cancelling or closing the dialog
+                // True only when the user confirms with Share; cancelling or closing the dialog
                 // yields false.
-                return PluginDialog.ShowPluginDialog(dialog, PluginContext.GetParentWindowHwnd()) == PluginDialogResult.OK;
+                return PluginDialog.ShowPluginDialog(dialog, PluginContext.GetParentWindowHwnd()) == PluginDialogResult.Accept;
             }
 
             catch (Exception ex)

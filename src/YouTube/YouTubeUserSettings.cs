@@ -11,8 +11,8 @@ namespace YouTube
 {
 	/// <summary>
 	/// Process-wide settings. SettingsDirectory must be set before calling LoadSettings or
-	/// SaveSettings. Title, Description and Keywords are never written to the file and last only in
-	/// memory.
+	/// SaveSettings. Title, Description, Keywords and the clipboard settings are never written to the
+	/// file and last only in memory.
 	/// </summary>
 	internal static class YouTubeUserSettings
 	{
@@ -45,6 +45,16 @@ namespace YouTube
 		public static string RefreshToken { get; set; }
 
 		public static DateTime AccessTokenExpiry { get; set; }
+
+		public static ClipboardContents ClipboardContentsSetting { get; set; }
+
+		public static bool ClipboardHDTag { get; set; }
+
+		public static bool ClipboardAutoplayTag { get; set; }
+
+		public static bool ClipboardLoopTag { get; set; }
+
+		public static bool ClipboardFullWindow { get; set; }
 
 		private static string SettingsPathWithFileName => _settingsDirectory + "\\YouTubeOutputSettingsV3.xml";
 

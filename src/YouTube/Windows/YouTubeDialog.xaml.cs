@@ -32,8 +32,8 @@ namespace YouTube.Windows
         private void OnRequestUpdateTextValidation(object sender, TextValidationEventArgs e)
         {
             // Update the valid state for all textbox's validation logic that requires it.
-            var valid = IsValidTextBox(titleAndDescriptionUserControl.TitleTextBox) &&
-                           IsValidTextBox(titleAndDescriptionUserControl.DescriptionTextBox) &&
+            var valid = IsValidTextBox(titleAndDescriptionUserControl.titleTextBox) &&
+                           IsValidTextBox(titleAndDescriptionUserControl.descriptionTextBox) &&
                             IsValidTextBox(youtubeElementsUserControl.tagsTextBox);
 
             e.IsValid = valid;
