@@ -220,9 +220,10 @@ namespace YouTube
 						return false;
 					}
 
-					// Tokens are stored and saved only after the exchange returns. If the exchange
-					// throws, the saved tokens stay unchanged and false is returned.
-					_youTubeLibrary.ExchangeCodeForToken(authCode, redirectUrl);
+					// Tokens are stored and saved only after the exchange succeeds. If the exchange
+					// fails or throws, the saved tokens stay unchanged and false is returned.
+					if (!_youTubeLibrary.ExchangeCodeForToken(authCode, redirectUrl))
+						return false;
 					YouTubeUserSettings.AccessToken = _youTubeLibrary.AccessToken;
 					YouTubeUserSettings.RefreshToken = _youTubeLibrary.RefreshToken;
 					YouTubeUserSettings.SaveSettings();

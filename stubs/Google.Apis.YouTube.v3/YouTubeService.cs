@@ -46,12 +46,21 @@ namespace Google.Apis.YouTube.v3
     /// </summary>
     public abstract class YouTubeListRequest<TResponse> : ClientServiceRequest<TResponse>
     {
+        private readonly string[] _parameterNames;
+
         protected YouTubeListRequest(IClientService service, string part, string restPath, params string[] parameterNames) : base(service)
         {
             Part = part;
             RestPath = restPath;
+            _parameterNames = parameterNames;
+            InitParameters();
+        }
+
+        protected override void InitParameters()
+        {
+            base.InitParameters();
             RequestParameters.Add("part", new Parameter { Name = "part", IsRequired = true, ParameterType = "query" });
-            foreach (var name in parameterNames)
+            foreach (var name in _parameterNames)
                 RequestParameters.Add(name, new Parameter { Name = name, IsRequired = false, ParameterType = "query" });
         }
 

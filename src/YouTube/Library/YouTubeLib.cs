@@ -47,17 +47,22 @@ namespace YouTube.Library
         private string _captionFilePath;
         public UploadProgressEvent UploadProgressHandler { get; set; }
 
+        /// <summary>
+        /// YOUTUBE_API_URL, when set, is the base address under which every Google endpoint used
+        /// here is found; unset, Google's own endpoints are used.
+        /// </summary>
+        private static string ApiUrl => Environment.GetEnvironmentVariable("YOUTUBE_API_URL");
+
         public YouTubeLib(OAuthCredentials OAuthCredentials, string captionProductName)
         {
             _OAuthCredentials = OAuthCredentials ?? throw new ArgumentNullException(nameof(OAuthCredentials));
             _captionProductName = captionProductName ?? throw new ArgumentNullException(nameof(captionProductName));
 
-            var initializer = new GoogleAuthorizationCodeFlow.Initializer
-            {
-                ClientSecrets = new Google.Apis.Auth.OAuth2.ClientSecrets { ClientId = _OAuthCredentials.OAuthClientID, ClientSecret = _OAuthCredentials.OAuthClientSecret },
-                Scopes = _OAuthCredentials.Scopes,
-                DefaultExponentialBackOffPolicy = ExponentialBackOffPolicy.UnsuccessfulResponse503
-            };
+            var initializer = ApiUrl == null ? new GoogleAuthorizationCodeFlow.Initializer() :
+                new ApiUrlInitializer(ApiUrl);
+            initializer.ClientSecrets = new Google.Apis.Auth.OAuth2.ClientSecrets { ClientId = _OAuthCredentials.OAuthClientID, ClientSecret = _OAuthCredentials.OAuthClientSecret };
+            initializer.Scopes = _OAuthCredentials.Scopes;
+            initializer.DefaultExponentialBackOffPolicy = ExponentialBackOffPolicy.UnsuccessfulResponse503;
 
             _authCodeFlow = new GoogleAuthorizationCodeFlow(initializer);
         }
@@ -175,7 +180,7 @@ namespace YouTube.Library
                     return false;
 
                 YouTubeLogger.Log("LoadAccessToken: Creating initializer");
-                var initializer = new BaseClientService.Initializer { HttpClientInitializer = _userCredential };
+                var initializer = new BaseClientService.Initializer { HttpClientInitializer = _userCredential, BaseUri = ApiUrl };
                 _service = new YouTubeService(initializer);
                 _oauth2Service = new Oauth2Service(initializer);
 
@@ -354,5 +359,16 @@ namespace YouTube.Library
         }
 
         public delegate void UploadProgressEvent(double progressPrecent);
+
+        /// <summary>
+        /// The flow's initializer with the authorization, token and revoke endpoints under the
+        /// given base address.
+        /// </summary>
+        private sealed class ApiUrlInitializer : GoogleAuthorizationCodeFlow.Initializer
+        {
+            public ApiUrlInitializer(string url) : base(url + "o/oauth2/v2/auth", url + "token", url + "revoke")
+            {
+            }
+        }
     }
 }
