@@ -142,8 +142,9 @@ namespace PluginCommon.Utils
                     context.Response.OutputStream.Write(page, 0, page.Length);
                     context.Response.Close();
                 }
-                catch (Exception ex) when (ex is OperationCanceledException || ex is AggregateException || ex is HttpListenerException || ex is ObjectDisposedException)
+                catch (Exception)
                 {
+                    // Cancelled, stopped, or no browser to open.
                     SignInSuccess = false;
                 }
             }) { IsBackground = true };

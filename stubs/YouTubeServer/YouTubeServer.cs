@@ -6,6 +6,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -97,7 +98,7 @@ namespace YouTubeServer
             try
             {
                 var body = new MemoryStream();
-                request.InputStream.CopyTo(body);
+                (request.Headers["Content-Encoding"] == "gzip" ? new GZipStream(request.InputStream, CompressionMode.Decompress) : request.InputStream).CopyTo(body);
                 var path = request.Url.AbsolutePath.TrimStart('/');
                 var query = HttpUtility.ParseQueryString(request.Url.Query);
                 var form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body.ToArray()));
