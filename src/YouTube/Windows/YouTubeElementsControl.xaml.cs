@@ -1,5 +1,8 @@
+using System;
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using YouTube.Library;
 
 namespace YouTube.Windows
@@ -16,6 +19,21 @@ namespace YouTube.Windows
         public YouTubeElementsControl()
         {
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// Joins each privacy radio button to SelectedPrivacy: the button is checked while the
+        /// privacy is its parameter, and checking it selects that privacy.
+        /// </summary>
+        public static IValueConverter PrivacyConverter { get; } = new PrivacyValueConverter();
+
+        private sealed class PrivacyValueConverter : IValueConverter
+        {
+            public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>
+                Equals(value, parameter);
+
+            public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture) =>
+                Equals(value, true) ? (Privacy)parameter : Binding.DoNothing;
         }
     }
 }
