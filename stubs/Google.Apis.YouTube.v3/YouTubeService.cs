@@ -72,6 +72,22 @@ namespace Google.Apis.YouTube.v3
         public override string RestPath { get; }
     }
 
+    /// <summary>
+    /// A resumable upload of a resource's media, posted with the resource's metadata.
+    /// </summary>
+    public abstract class YouTubeMediaUpload<TResource> : ResumableUpload<TResource, TResource>
+    {
+        protected YouTubeMediaUpload(IClientService service, string path, TResource body, string part, Stream stream, string contentType)
+            : base(service, path, "POST", stream, contentType)
+        {
+            Body = body;
+            Part = part;
+        }
+
+        [RequestParameter("part", RequestParameterType.Query)]
+        public virtual string Part { get; }
+    }
+
     public class ChannelsResource
     {
         private readonly IClientService _service;
@@ -125,17 +141,12 @@ namespace Google.Apis.YouTube.v3
         public virtual InsertMediaUpload Insert(Video body, string part, Stream stream, string contentType) =>
             new InsertMediaUpload(_service, body, part, stream, contentType);
 
-        public class InsertMediaUpload : ResumableUpload<Video, Video>
+        public class InsertMediaUpload : YouTubeMediaUpload<Video>
         {
             public InsertMediaUpload(IClientService service, Video body, string part, Stream stream, string contentType)
-                : base(service, "upload/youtube/v3/videos", "POST", stream, contentType)
+                : base(service, "upload/youtube/v3/videos", body, part, stream, contentType)
             {
-                Body = body;
-                Part = part;
             }
-
-            [RequestParameter("part", RequestParameterType.Query)]
-            public virtual string Part { get; }
         }
     }
 
@@ -151,17 +162,12 @@ namespace Google.Apis.YouTube.v3
         public virtual InsertMediaUpload Insert(Caption body, string part, Stream stream, string contentType) =>
             new InsertMediaUpload(_service, body, part, stream, contentType);
 
-        public class InsertMediaUpload : ResumableUpload<Caption, Caption>
+        public class InsertMediaUpload : YouTubeMediaUpload<Caption>
         {
             public InsertMediaUpload(IClientService service, Caption body, string part, Stream stream, string contentType)
-                : base(service, "upload/youtube/v3/captions", "POST", stream, contentType)
+                : base(service, "upload/youtube/v3/captions", body, part, stream, contentType)
             {
-                Body = body;
-                Part = part;
             }
-
-            [RequestParameter("part", RequestParameterType.Query)]
-            public virtual string Part { get; }
 
             [RequestParameter("sync", RequestParameterType.Query)]
             public virtual bool? Sync { get; set; }

@@ -33,7 +33,8 @@ namespace YouTube.Tests
             viewModel.SelectedPrivacy = Privacy.Unlisted;
 
             Assert.Equal(PluginDialogResult.Accept, Share(viewModel));
-            var video = NewFile(300000);
+            // Past one 10 MiB chunk, so that it arrives in two.
+            var video = NewFile(11 * 1024 * 1024);
             var captions = NewFile(200);
             var result = await Output(harness, new VideoMetadata { Format = FileFormat.MP4, FilePath = video, CaptionFilePath = captions, OtherInfo = " Made with Plain Host." });
 
@@ -53,6 +54,7 @@ namespace YouTube.Tests
             Assert.Equal("unlisted", (string)arrived.Resource["status"]["privacyStatus"]);
             var caption = Assert.Single(arrived.Captions);
             Assert.Equal(File.ReadAllBytes(captions), caption.Bytes);
+            Assert.Contains(_progress, percent => percent > 0 && percent < 100);
             Assert.Equal(100, _progress.Last());
         }
 
