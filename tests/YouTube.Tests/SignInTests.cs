@@ -102,13 +102,9 @@ namespace YouTube.Tests
             using var harness = new Harness();
             var manager = new FailingManager();
             var viewModel = new YouTubeDialogViewModel(manager, harness.Host, "Title", false);
-            var foreground = new ManualResetEventSlim();
-            viewModel.ForegroundRequested += (sender, e) => foreground.Set();
 
-            viewModel.SignInCommand.Execute(null);
+            harness.SignIn(viewModel, PluginResources.YouTube_IDS_SignInError);
 
-            Assert.True(foreground.Wait(TimeSpan.FromSeconds(30)));
-            Harness.WaitUntil(() => harness.Messages.Contains(PluginResources.YouTube_IDS_SignInError));
             Assert.False(viewModel.IsSignedIn);
             Assert.True(manager.Cleared);
         }
