@@ -203,7 +203,7 @@ namespace YouTubeServer
                 case "upload/youtube/v3/videos":
                 case "upload/youtube/v3/captions":
                     if (query["upload_id"] == null)
-                        StartUpload(request, path, JsonNode.Parse(body).AsObject(), response);
+                        StartUpload(path, JsonNode.Parse(body).AsObject(), response);
                     else
                         ContinueUpload(request, query["upload_id"], body, response);
                     break;
@@ -216,7 +216,7 @@ namespace YouTubeServer
         /// <summary>
         /// Opens an upload session for the resource sent, after checking it as YouTube does.
         /// </summary>
-        private void StartUpload(HttpListenerRequest request, string path, JsonObject resource, HttpListenerResponse response)
+        private void StartUpload(string path, JsonObject resource, HttpListenerResponse response)
         {
             var snippet = resource["snippet"];
             string reason = null;
