@@ -55,6 +55,7 @@ namespace YouTube
 
 		private void CreateYouTubeLibrary()
 		{
+			_youTubeLibrary?.Dispose();
 			_youTubeLibrary = new YouTubeLib(_OAuthCredentials, _productName);
 			_youTubeLibrary.UploadProgressHandler += UploadProgress;
 		}
@@ -77,10 +78,11 @@ namespace YouTube
 					YouTubeUserSettings.PrivacySetting,
 					cancelToken);
 			}
-			catch (TaskCanceledException)
+			catch (TaskCanceledException) when (cancelToken.IsCancellationRequested)
 			{
 				// No return here, so the cancellation check after the try block reports the
-				// Cancelled result.
+				// Cancelled result. Any other TaskCanceledException, such as a request timeout, is
+				// a failure caught below.
 				CleanUpFailure();
 			}
 			catch (AuthenticationFailedException)
@@ -106,8 +108,8 @@ namespace YouTube
 				CleanUpFailure();
 
 				//Sometimes the TaskCanceledException is wrapped inside the AggregateException
-				//Therefore need to check for this specifically
-				if (ae.InnerExceptions[0].GetType() != typeof(TaskCanceledException))
+				//Therefore need to check for this specifically; only a cancelled upload falls through
+				if (ae.InnerExceptions[0].GetType() != typeof(TaskCanceledException) || !cancelToken.IsCancellationRequested)
 				{
 					YouTubeLogger.Log(ae);
 					// Only the first inner exception is used, and its message becomes the failure
@@ -151,6 +153,7 @@ namespace YouTube
 			}
 			// Dropping the library here means GetUserName and GetCategories return empty until the
 			// next sign-in or upload creates a new one.
+			_youTubeLibrary.Dispose();
 			_youTubeLibrary = null;
 			OutputResultInfo outputResultInfo = default(OutputResultInfo);
 			outputResultInfo.Result = OutputResult.Succeeded;
@@ -254,12 +257,9 @@ namespace YouTube
 
 		public void ClearCredentials()
 		{
-			// Stored tokens are cleared only when a library instance exists.
-			if (_youTubeLibrary == null)
-			{
-				return;
-			}
-			_youTubeLibrary.ClearAuthentication();
+			// The token is revoked only when a library instance holds it; the stored tokens are
+			// cleared in any case.
+			_youTubeLibrary?.ClearAuthentication();
 			YouTubeUserSettings.AccessToken = string.Empty;
 			YouTubeUserSettings.RefreshToken = string.Empty;
 			YouTubeUserSettings.SaveSettings();
@@ -286,6 +286,7 @@ namespace YouTube
 
 		private void CleanUpFailure()
 		{
+			_youTubeLibrary?.Dispose();
 			_youTubeLibrary = null;
 		}
 

@@ -56,6 +56,10 @@ namespace YouTube.Tests
             Assert.Equal(File.ReadAllBytes(captions), caption.Bytes);
             Assert.Contains(_progress, percent => percent > 0 && percent < 100);
             Assert.Equal(100, _progress.Last());
+
+            // Signing out after the upload clears the stored sign-in too.
+            viewModel.SignOutCommand.Execute(null);
+            Assert.False(harness.NewViewModel().IsSignedIn);
         }
 
         [Fact]
