@@ -156,12 +156,10 @@ namespace YouTube
 						xmlTextWriter.WriteEndElement();
 						xmlTextWriter.WriteEndElement();
 					}
-					// An empty access token writes nothing to the credential store.
-					if (!string.IsNullOrEmpty(AccessToken))
-					{
-						Credential credential = new(_settingsDirectory, "YouTube_Token", AccessToken, Credential.PersistenceType.LocalComputer);
-						new CredentialManager().WriteCredential(credential);
-					}
+					// An empty access token is written too, so that a cleared sign-in replaces the
+					// stored token.
+					Credential credential = new(_settingsDirectory, "YouTube_Token", AccessToken, Credential.PersistenceType.LocalComputer);
+					new CredentialManager().WriteCredential(credential);
 				}
 				catch (Exception ex)
 				{

@@ -94,6 +94,7 @@ namespace YouTube.Tests
             Assert.False(viewModel.IsSignedIn);
             Harness.WaitUntil(() => !harness.Server.IsLive(accessToken));
             Assert.False(harness.NewViewModel().IsSignedIn);
+            Assert.Equal(string.Empty, new CredentialManager().ReadCredential(Path.Combine(harness.Host.SettingsFolder, "output")).Password);
         }
 
         [Fact]
