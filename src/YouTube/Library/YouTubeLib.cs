@@ -181,6 +181,8 @@ namespace YouTube.Library
 
                 YouTubeLogger.Log("LoadAccessToken: Creating initializer");
                 var initializer = new BaseClientService.Initializer { HttpClientInitializer = _userCredential, BaseUri = ApiUrl };
+                _service?.Dispose();
+                _oauth2Service?.Dispose();
                 _service = new YouTubeService(initializer);
                 _oauth2Service = new Oauth2Service(initializer);
 
@@ -209,6 +211,8 @@ namespace YouTube.Library
 
             _service?.Dispose();
             _service = null;
+            _oauth2Service?.Dispose();
+            _oauth2Service = null;
         }
 
         public void UploadVideo(VideoMetadata videoMetadata, string title, string description, string keywords, string category, Privacy privacyLevel, CancellationToken cancelToken)
