@@ -59,10 +59,11 @@ namespace YouTubeOutput
                     YouTubeUserSettings.Keywords, YouTubeUserSettings.Category, 
                     YouTubeUserSettings.PrivacySetting, cancelToken);
             }
-            catch (TaskCanceledException)
+            catch (TaskCanceledException) when (cancelToken.IsCancellationRequested)
             {
                 // There is no return here. Execution falls through to the token check below, which
-                // reports Canceled when the token is set.
+                // reports Canceled. Any other TaskCanceledException, such as a request timeout, is
+                // a failure caught below.
                 CleanUpFailure();
             }
             catch (AuthenticationFailedException)
@@ -84,7 +85,7 @@ namespace YouTubeOutput
             {
                 CleanUpFailure();
                 // when user hits cancel, we get a task canceled error, don't bother displaying
-                if (ae.InnerExceptions[0].GetType() != typeof(TaskCanceledException))
+                if (ae.InnerExceptions[0].GetType() != typeof(TaskCanceledException) || !cancelToken.IsCancellationRequested)
                     return FailedResult(ae.InnerExceptions[0].Message);
             }
             catch (Exception e)
@@ -229,9 +230,11 @@ namespace YouTubeOutput
             bool unlinked = _youTubeLibrary.IsUnlinkedAccount();
             if (unlinked)
             {
-                var form = new UnlinkedAccountForm();
-                // Shown modally; the result is returned only after the user closes the form.
-                form.ShowDialog();
+                using (var form = new UnlinkedAccountForm())
+                {
+                    // Shown modally; the result is returned only after the user closes the form.
+                    form.ShowDialog();
+                }
             }
             return unlinked;
         }

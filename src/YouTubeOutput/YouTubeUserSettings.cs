@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Xml;
@@ -109,9 +110,9 @@ namespace YouTubeOutput
                                 RefreshToken = reader.GetAttribute("value");
                                 break;
                             case "tokenExpiry":
-                                // Both the write and this parse use the current culture's date
-                                // format, so they round-trip only under the same culture.
-                                AccessTokenExpiry = DateTime.Parse(reader.GetAttribute("value"));
+                                // Both the write and this parse use the invariant date format, so
+                                // they round-trip whatever the user's culture.
+                                AccessTokenExpiry = DateTime.Parse(reader.GetAttribute("value"), DateTimeFormatInfo.InvariantInfo);
                                 break;
                             case "HDTag":
                                 // Only "1" gives true; any other number gives false.
@@ -186,7 +187,7 @@ namespace YouTubeOutput
                 writer.WriteEndElement();
 
                 writer.WriteStartElement("tokenExpiry");
-                writer.WriteAttributeString("value", AccessTokenExpiry.ToString());
+                writer.WriteAttributeString("value", AccessTokenExpiry.ToString(DateTimeFormatInfo.InvariantInfo));
                 writer.WriteEndElement();
 
                 // Booleans are stored as 1 or 0 to match the int.Parse checks on load.
