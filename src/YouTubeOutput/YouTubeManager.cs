@@ -241,10 +241,9 @@ namespace YouTubeOutput
         
         public void ClearCredentials()
         {
-            if (_youTubeLibrary == null)
-                return;
-
-            _youTubeLibrary.ClearAuthentication();
+            // The token is revoked only when a library holds it; the stored tokens are cleared in
+            // any case.
+            _youTubeLibrary?.ClearAuthentication();
 
             // Tokens are blanked and saved so they do not come back on the next LoadSettings.
             YouTubeUserSettings.AccessToken = string.Empty;
