@@ -225,7 +225,7 @@ namespace YouTube.Library
             string descriptionAddendum  = description + videoMetadata.OtherInfo;
             // The extra info is appended only when the result stays within the 5000 character
             // description limit; otherwise the user's description is sent alone.
-            bool useMetadata = descriptionAddendum.Length <= 5000;
+            bool useMetadata = descriptionAddendum.Length <= YouTubeConstants.MaxDescriptionChars;
 
             var video = new Video
             {

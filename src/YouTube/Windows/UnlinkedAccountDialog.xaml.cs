@@ -17,7 +17,7 @@ namespace YouTube.Windows
         {
             // UseShellExecute is needed so the URL opens in the default browser instead of being
             // started as an executable.
-            Process.Start(new ProcessStartInfo("https://www.youtube.com/create_channel") { UseShellExecute = true });
+            Process.Start(new ProcessStartInfo(YouTubeConstants.CreateChannelHyperlink) { UseShellExecute = true });
         }
     }
 }

@@ -151,7 +151,7 @@ namespace YouTube.Windows
 
 		private void OnTermsLinkClicked(object sender, RoutedEventArgs e)
 		{
-			Process.Start(new ProcessStartInfo("http://www.youtube.com/t/terms") { UseShellExecute = true });
+			Process.Start(new ProcessStartInfo(YouTubeConstants.LicenseTermsHyperlink) { UseShellExecute = true });
 		}
 	}
 }

@@ -108,12 +108,12 @@ namespace YouTube.Windows
     /// <summary>
     /// Title's maximum number of allowed characters
     /// </summary>
-    public int MaxTitleChars => 100;
+    public int MaxTitleChars => YouTubeConstants.MaxTitleChars;
 
     /// <summary>
     /// Description's maximum number of allowed characters       
     /// </summary>
-    public int MaxDescriptionChars => 5000;
+    public int MaxDescriptionChars => YouTubeConstants.MaxDescriptionChars;
     
     /// <summary>
     /// Text shown next to fields that must be filled in before sharing.
@@ -344,7 +344,7 @@ namespace YouTube.Windows
             // Brings the dialog back in front of the browser used for sign-in before showing the
             // message.
             RequestForegroundChange();
-            PluginMessageBoxWrapper.ShowModal(ownerHwnd, PluginResources.YouTube_AccountWindowTitle, null, PluginResources.YouTube_UnlinkedAccountWarning, MessageBoxImageType.Information, PluginResources.ButtonTextOk, null, null, "https://www.youtube.com/create_channel");
+            PluginMessageBoxWrapper.ShowModal(ownerHwnd, PluginResources.YouTube_AccountWindowTitle, null, PluginResources.YouTube_UnlinkedAccountWarning, MessageBoxImageType.Information, PluginResources.ButtonTextOk, null, null, YouTubeConstants.CreateChannelHyperlink);
           }
           else
           {
@@ -431,7 +431,7 @@ namespace YouTube.Windows
     public void GoToYoutubeTermsOfService()
     {
       // UseShellExecute is needed on .NET to open a URL in the default browser.
-      Process.Start(new ProcessStartInfo("http://www.youtube.com/t/terms") { UseShellExecute = true });
+      Process.Start(new ProcessStartInfo(YouTubeConstants.LicenseTermsHyperlink) { UseShellExecute = true });
     }
   }
 }
