@@ -64,7 +64,6 @@ namespace YouTube
 		{
 			CreateYouTubeLibrary();
 			_listener = listener;
-			OutputResultInfo result;
 			try
 			{
 				_youTubeLibrary.AuthenticateUser(YouTubeUserSettings.AccessToken, YouTubeUserSettings.RefreshToken);
@@ -88,20 +87,17 @@ namespace YouTube
 			catch (AuthenticationFailedException)
 			{
 				CleanUpFailure();
-				result = FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_AUTHENTICATION_FAILED);
-				return result;
+				return FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_AUTHENTICATION_FAILED);
 			}
 			catch (ArgumentNullException)
 			{
 				CleanUpFailure();
-				result = FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_UNINITIALIZED_ACCOUNT);
-				return result;
+				return FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_UNINITIALIZED_ACCOUNT);
 			}
 			catch (UploadFailedException)
 			{
 				CleanUpFailure();
-				result = FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_UPLOAD_FAILED);
-				return result;
+				return FailedResult(CommonManagedRes.PluginResources.YouTube_ERROR_UPLOAD_FAILED);
 			}
 			catch (AggregateException ae)
 			{
@@ -114,16 +110,14 @@ namespace YouTube
 					YouTubeLogger.Log(ae);
 					// Only the first inner exception is used, and its message becomes the failure
 					// text shown to the user.
-					result = FailedResult(ae.InnerExceptions[0].Message);
-					return result;
+					return FailedResult(ae.InnerExceptions[0].Message);
 				}
 			}
 			catch (Exception ex)
 			{
 				YouTubeLogger.Log(ex);
 				CleanUpFailure();
-				result = FailedResult(ex.Message);
-				return result;
+				return FailedResult(ex.Message);
 			}
 
 			bool uploadSucceeded = true;

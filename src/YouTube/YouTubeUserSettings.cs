@@ -85,10 +85,9 @@ namespace YouTube
 			}
 			try
 			{
-				string settingsPathWithFileName = SettingsPathWithFileName;
 				// With no resolver, external entities and DTDs are never fetched.
 				XmlReaderSettings readerSettings = new() { XmlResolver = null };
-				using XmlReader xmlReader = XmlReader.Create(settingsPathWithFileName, readerSettings);
+				using XmlReader xmlReader = XmlReader.Create(SettingsPathWithFileName, readerSettings);
 				while (xmlReader.Read())
 				{
 					if (xmlReader.NodeType != XmlNodeType.Element)
@@ -181,10 +180,9 @@ namespace YouTube
 
 		private static void CreateSettingsDirectory()
 		{
-			string settingsDirectory = _settingsDirectory;
-			if (!Directory.Exists(settingsDirectory))
+			if (!Directory.Exists(_settingsDirectory))
 			{
-				Directory.CreateDirectory(settingsDirectory + "\\");
+				Directory.CreateDirectory(_settingsDirectory + "\\");
 			}
 		}
 

@@ -24,14 +24,11 @@ namespace YouTubeOutput
 
         public static DialogResult Show(string message, string title, MessageBoxButtons buttons)
         {
-            DialogResult result;
-
             using (Form topMostForm = new Form())
             {
                 topMostForm.TopMost = true;
-                result = MessageBox.Show(topMostForm, message, title, buttons);
+                return MessageBox.Show(topMostForm, message, title, buttons);
             }
-            return result;
         }
     }
 }

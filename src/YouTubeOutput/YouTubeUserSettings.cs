@@ -116,16 +116,16 @@ namespace YouTubeOutput
                                 break;
                             case "HDTag":
                                 // Only "1" gives true; any other number gives false.
-                                ClipboardHDTag = (int.Parse(reader.GetAttribute("value")) == 1) ? true : false;
+                                ClipboardHDTag = int.Parse(reader.GetAttribute("value")) == 1;
                                 break;
                             case "AutoplayTag":
-                                ClipboardAutoplayTag = (int.Parse(reader.GetAttribute("value")) == 1) ? true : false;
+                                ClipboardAutoplayTag = int.Parse(reader.GetAttribute("value")) == 1;
                                 break;
                             case "LoopTag":
-                                ClipboardLoopTag = (int.Parse(reader.GetAttribute("value")) == 1) ? true : false;
+                                ClipboardLoopTag = int.Parse(reader.GetAttribute("value")) == 1;
                                 break;
                             case "FullWindow":
-                                ClipboardFullWindow = (int.Parse(reader.GetAttribute("value")) == 1) ? true : false;
+                                ClipboardFullWindow = int.Parse(reader.GetAttribute("value")) == 1;
                                 break;
                             default:
                                 break;

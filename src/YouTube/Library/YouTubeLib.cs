@@ -92,8 +92,7 @@ namespace YouTube.Library
             // as an AggregateException.
             var task = _oauth2Service.Userinfo.Get().ExecuteAsync();
             task.Wait();
-            var userInfo = task.Result;
-            return userInfo?.Email;
+            return task.Result?.Email;
         }
 
         /// <summary>
@@ -357,7 +356,7 @@ namespace YouTube.Library
             if (_bytesTotal > 0 && UploadProgressHandler != null )
             {
                 // Percent of bytes sent; for example 5242880 of 20971520 bytes gives 25.
-                var progressPercent = ((double)obj.BytesSent * 100f) / (double)_bytesTotal;
+                var progressPercent = obj.BytesSent * 100.0 / _bytesTotal;
                 UploadProgressHandler(progressPercent);
             }
         }

@@ -59,10 +59,9 @@ namespace YouTube.Windows
 			FullWindowTagCheckbox.IsChecked = YouTubeUserSettings.ClipboardFullWindow;
 
 			// Clipboard content settings
-			YouTubeUserSettings.ClipboardContents clipboardContents = YouTubeUserSettings.ClipboardContentsSetting;
 			// An unmatched setting leaves both radio buttons unchecked; saving then falls back to
 			// Url.
-			switch (clipboardContents)
+			switch (YouTubeUserSettings.ClipboardContentsSetting)
 			{
 				case YouTubeUserSettings.ClipboardContents.Url:
 					UrlRadioButton.IsChecked = true;
@@ -74,10 +73,9 @@ namespace YouTube.Windows
 			}
 
 			// Privacy settings
-			Privacy privacy = YouTubeUserSettings.PrivacySetting;
 			// An unmatched privacy value leaves every option unchecked; saving then falls back to
 			// Public.
-			switch (privacy)
+			switch (YouTubeUserSettings.PrivacySetting)
 			{
 				case Privacy.Public:
 					PublicRadioButton.IsChecked = true;

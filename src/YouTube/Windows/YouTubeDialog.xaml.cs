@@ -32,11 +32,9 @@ namespace YouTube.Windows
         private void OnRequestUpdateTextValidation(object sender, TextValidationEventArgs e)
         {
             // Update the valid state for all textbox's validation logic that requires it.
-            var valid = IsValidTextBox(titleAndDescriptionUserControl.titleTextBox) &&
+            e.IsValid = IsValidTextBox(titleAndDescriptionUserControl.titleTextBox) &&
                            IsValidTextBox(titleAndDescriptionUserControl.descriptionTextBox) &&
                             IsValidTextBox(youtubeElementsUserControl.tagsTextBox);
-
-            e.IsValid = valid;
         }
 
         private static bool IsValidTextBox(TextBox textBox)
