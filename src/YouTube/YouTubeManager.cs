@@ -192,10 +192,10 @@ namespace YouTube
 			}
 
 			string redirectUrl = _authenticator.GetRedirectUrl();
-			Uri auth_uri = new Uri(_youTubeLibrary.GetOAuthUrl(redirectUrl));
+			Uri authUri = new Uri(_youTubeLibrary.GetOAuthUrl(redirectUrl));
 			// The blocking Join runs on a pool thread so that the awaiting caller, typically the
 			// UI, stays responsive during browser sign-in.
-			await Task.Run(() => { _authenticator.SignIn(auth_uri).Join(); });
+			await Task.Run(() => { _authenticator.SignIn(authUri).Join(); });
 			if (_authenticator != null && _authenticator.SignInSuccess)
 			{
 				NameValueCollection responseOAuthParams = HttpUtility.ParseQueryString(_authenticator.AuthParams);

@@ -26,7 +26,7 @@ namespace YouTube
 
 		private static readonly object saveLock;
 
-		private static bool SettingsDeletedFailed;
+		private static bool SettingsDeleteFailed;
 
 		private static string _settingsDirectory;
 
@@ -79,7 +79,7 @@ namespace YouTube
 			CreateSettingsDirectory();
 			// A missing file, or one that an earlier failed save could not delete, is first
 			// rewritten from the current values so the reader below opens a complete file.
-			if (!File.Exists(SettingsPathWithFileName) || SettingsDeletedFailed)
+			if (!File.Exists(SettingsPathWithFileName) || SettingsDeleteFailed)
 			{
 				SaveSettings();
 			}
@@ -133,7 +133,7 @@ namespace YouTube
 			{
 				try
 				{
-					SettingsDeletedFailed = false;
+					SettingsDeleteFailed = false;
 					using (XmlTextWriter xmlTextWriter = new(SettingsPathWithFileName, Encoding.UTF8)
 					{
 						Formatting = Formatting.Indented
@@ -172,7 +172,7 @@ namespace YouTube
 					catch (Exception ex2)
 					{
 						YouTubeLogger.Log("Unable to delete settings: " + ex2.Message);
-						SettingsDeletedFailed = true;
+						SettingsDeleteFailed = true;
 					}
 				}
 			}

@@ -20,7 +20,7 @@ namespace YouTubeOutput
         /// Rebuilt on every access, so a new SettingsDirectory takes effect on the next load or
         /// save. For example, "C:\Data" gives "C:\Data\YouTubeOutputSettingsV3.xml".
         /// </summary>
-        private static string _settingsPathWithFileName =>
+        private static string SettingsPathWithFileName =>
                 _settingsDirectory + "\\" + _settingsFileName;
 
         public static string Title { get; set; }
@@ -63,13 +63,13 @@ namespace YouTubeOutput
         {
             CreateSettingsDirectory();
 
-            if (!File.Exists(_settingsPathWithFileName))
+            if (!File.Exists(SettingsPathWithFileName))
             {
                 // On first run the defaults are written, so the reader below always has a file.
                 SaveSettings();
             }
 
-            var reader = new XmlTextReader(_settingsPathWithFileName);
+            var reader = new XmlTextReader(SettingsPathWithFileName);
             // A DOCTYPE makes Read throw, which the catch turns into a reset to defaults. No
             // external entities are resolved.
             reader.DtdProcessing = DtdProcessing.Prohibit;
@@ -151,7 +151,7 @@ namespace YouTubeOutput
 
             // Creating the writer truncates any existing file. The element names below must match
             // the case labels in LoadSettings.
-            var writer = new XmlTextWriter(_settingsPathWithFileName, Encoding.UTF8);
+            var writer = new XmlTextWriter(SettingsPathWithFileName, Encoding.UTF8);
             try
             {
                 writer.Formatting = Formatting.Indented;
@@ -220,7 +220,7 @@ namespace YouTubeOutput
                 writer.Close();
                 // Deleting the partial file makes the next LoadSettings recreate it from the
                 // current values instead of resetting on a parse error.
-                File.Delete(_settingsPathWithFileName);
+                File.Delete(SettingsPathWithFileName);
             }
         }
 

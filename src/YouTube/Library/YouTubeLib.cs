@@ -340,9 +340,9 @@ namespace YouTube.Library
 
             using (Stream fileStream = new FileStream(_captionFilePath, FileMode.Open))
             {
-                var captionsUpdateRequest = _service.Captions.Insert(caption, "snippet", fileStream, "*/*");
-                captionsUpdateRequest.Sync = false;
-                var uploadStatus = captionsUpdateRequest.Upload();
+                var captionInsertRequest = _service.Captions.Insert(caption, "snippet", fileStream, "*/*");
+                captionInsertRequest.Sync = false;
+                var uploadStatus = captionInsertRequest.Upload();
                 if (uploadStatus?.Exception != null)
                 {
                     YouTubeLogger.Log(uploadStatus.Exception);
@@ -351,17 +351,17 @@ namespace YouTube.Library
             }
         }
 
-        void UploadProgressChanged(IUploadProgress obj)
+        void UploadProgressChanged(IUploadProgress progress)
         {
             if (_bytesTotal > 0 && UploadProgressHandler != null )
             {
                 // Percent of bytes sent; for example 5242880 of 20971520 bytes gives 25.
-                var progressPercent = obj.BytesSent * 100.0 / _bytesTotal;
+                var progressPercent = progress.BytesSent * 100.0 / _bytesTotal;
                 UploadProgressHandler(progressPercent);
             }
         }
 
-        public delegate void UploadProgressEvent(double progressPrecent);
+        public delegate void UploadProgressEvent(double progressPercent);
 
         /// <summary>
         /// The flow's initializer with the authorization, token and revoke endpoints under the
