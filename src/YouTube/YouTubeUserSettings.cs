@@ -56,7 +56,7 @@ namespace YouTube
 
 		public static bool ClipboardFullWindow { get; set; }
 
-		private static string SettingsPathWithFileName => _settingsDirectory + "\\YouTubeOutputSettingsV3.xml";
+		private static string SettingsPathWithFileName => _settingsDirectory + "\\" + SettingsFileName;
 
 		public static string SettingsDirectory
 		{
