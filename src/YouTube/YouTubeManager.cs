@@ -257,6 +257,8 @@ namespace YouTube
 			YouTubeUserSettings.AccessToken = string.Empty;
 			YouTubeUserSettings.RefreshToken = string.Empty;
 			YouTubeUserSettings.SaveSettings();
+			// Dropped without Dispose: the revocation started above is not awaited and runs on the
+			// library's sign-in flow, which Dispose would close.
 			_youTubeLibrary = null;
 		}
 
